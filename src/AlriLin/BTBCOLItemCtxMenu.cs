@@ -249,7 +249,8 @@ namespace AlriLin
         //reclaimed memory
         internal void invalidateThisRibbon()
         {
-
+            if (ribbon != null)
+                ribbon.Invalidate();
         }
 
 

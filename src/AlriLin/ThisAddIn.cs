@@ -23,6 +23,33 @@ namespace AlriLin
     {
         private static IntPtr m_OutlookMainHwnd = IntPtr.Zero;
 
+        private const int WM_COPYDATA = 0x004A;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct COPYDATASTRUCT
+        {
+            public IntPtr dwData;
+            public int cbData;
+            [MarshalAs(UnmanagedType.LPStr)]
+            public string lpData;
+        }
+
+        [DllImport("user32.dll")]
+        private static extern bool IsWindow(IntPtr hWnd);
+
+        private BTBCOLItemCtxMenu m_itemCtxMenu;
+        private System.Data.DataTable dtCurrentSelectedObjects, dtCurrentSelectedMELMEFENContacts;
+        private bool bChatEnabled, bCallFromComputerEnabled, bCallFromPhoneEnabled, bVideoCallEnabled, bShareEnabled, bcanContactTOIM, bVisible, bStartUpCompleted;
+        private Dictionary<string, Outlook.ContactItem> m_OutlookContactsCache;
+        private string oContactItemDeleted = "";
+        private System.Timers.Timer m_startupCompleted;
+        private MessageHandler messageHandler;
+        private string m_addinRegRoot;
+        private List<string> m_curretnSelectedPhoneNumberList;
+        private Outlook.MAPIFolder oContactsFolder;
+        private Outlook.Items oContactItems;
+        private Outlook.Explorer oCurrentExplorer;
+
         public static System.Windows.Forms.PictureBox gcbCallFromComputer = null, gcbCallFromPhone = null, gcbVideoCall = null;
 
         public static CommunicatorApi.BTBCAPI oMELMEFENApi = null;
@@ -211,6 +238,34 @@ namespace AlriLin
 
            
             initAddIn();
+        }
+
+        void initAddIn()
+        {
+            dtCurrentSelectedObjects.Columns.Add("object", typeof(object));
+            dtCurrentSelectedMELMEFENContacts.PrimaryKey = new DataColumn[] { dtCurrentSelectedMELMEFENContacts.Columns.Add("email", typeof(string)) };
+
+            oCurrentExplorer = Application.ActiveExplorer();
+            oCurrentExplorer.SelectionChange += new Outlook.ExplorerEvents_10_SelectionChangeEventHandler(oCurrentExplorer_SelectionChange);
+            oCurrentExplorer.FolderSwitch += new Outlook.ExplorerEvents_10_FolderSwitchEventHandler(CurrentExplorer_Event);
+
+            oContactsFolder = Application.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
+            oContactItems = oContactsFolder.Items;
+            oContactItems.ItemAdd += new Outlook.ItemsEvents_ItemAddEventHandler(oContactItems_ItemAdd);
+            oContactItems.ItemChange += new Outlook.ItemsEvents_ItemChangeEventHandler(oContactItems_ItemChange);
+            oContactItems.ItemRemove += new Outlook.ItemsEvents_ItemRemoveEventHandler(oContactItems_ItemRemove);
+            oContactsFolder.BeforeItemMove += new Outlook.MAPIFolderEvents_12_BeforeItemMoveEventHandler(oContactsFolder_BeforeItemMove);
+
+            messageHandler.setHandler(this);
+            m_startupCompleted.Elapsed += new ElapsedEventHandler(m_startupCompleted_Elapsed);
+            m_startupCompleted.Start();
+        }
+
+        void ThisAddIn_Shutdown(object sender, System.EventArgs e)
+        {
+            m_startupCompleted.Stop();
+            if (oMELMEFENApi != null)
+                oMELMEFENApi.Release();
         }
        
         void refreshSessionCapabilities()
@@ -1746,6 +1801,8 @@ namespace AlriLin
                     ReleaseHandle();
 
             }
+
+            private AlriLin.ThisAddIn m_handerClass;
 
             public MessageHandler()
             {

@@ -1,0 +1,7 @@
+namespace AlriLin
+{
+    public partial class BTBCOLItemCtxMenu
+    {
+        private ThisAddIn m_thisAddinRef;
+    }
+}
