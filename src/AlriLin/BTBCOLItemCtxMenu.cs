@@ -25,10 +25,10 @@ namespace AlriLin
         private IRibbonUI ribbon;
         /// <summary>
         /// IsVisible runs once per context-menu control, and the selection is collected only on the
-        /// first call of each group of 4; this count must match the number of controls whose
+        /// first call of each group of 5; this count must match the number of controls whose
         /// visibility callback is IsVisible.
         /// </summary>
-        const int m_MaxIsVisbleCanCall = 4;
+        const int m_MaxIsVisbleCanCall = 5;
         private int m_currIsVisibleCalledNum;
         private string m_SelectedPhoneNumberFromEmail;
         public BTBCOLItemCtxMenu(ThisAddIn thisAddinRef)
@@ -51,8 +51,8 @@ namespace AlriLin
                 //Outlook bug -- code inside the try doesn't get executed if command didn't used to have visible enabled when ribbon first created
                 ribbon.InvalidateControl(control.Id);
 
-                // Post-increment: the first call in a cycle sees 0 and collects; calls 2 to 4
-                // reuse that result, and the 4th resets the counter.
+                // Post-increment: the first call in a cycle sees 0 and collects; calls 2 to 5
+                // reuse that result, and the 5th resets the counter.
                 if (m_currIsVisibleCalledNum++ == 0)
                 {
 
@@ -129,6 +129,11 @@ namespace AlriLin
 
         public String IDmailCtxCallMenu_GetCallLabel(Office.IRibbonControl control)
         {
+            // The menu's context is the Inspector showing the mail; its Word editor holds the
+            // selected text.
+            Outlook.Inspector inspector = control.Context as Outlook.Inspector;
+            if (inspector != null)
+                m_SelectedPhoneNumberFromEmail = ((Microsoft.Office.Interop.Word.Document)inspector.WordEditor).Application.Selection.Text;
             // Line breaks would break the label shown in the menu, so they are stripped before
             // building it.
             m_SelectedPhoneNumberFromEmail = m_SelectedPhoneNumberFromEmail.Replace("\r", "").Replace("\n", "");
@@ -354,7 +359,7 @@ namespace AlriLin
 
         }
 
-        private void shareBtn_Click(CommandBarButton Ctrl)
+        public void shareBtn_Click(Office.IRibbonControl control)
         {
             bool bEmail = false;
             string RecipientsName = m_thisAddinRef.getSelectedItems(m_thisAddinRef.dtCurMelmefen, out bEmail);
