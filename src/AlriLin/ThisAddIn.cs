@@ -256,9 +256,51 @@ namespace AlriLin
             oContactItems.ItemRemove += new Outlook.ItemsEvents_ItemRemoveEventHandler(oContactItems_ItemRemove);
             oContactsFolder.BeforeItemMove += new Outlook.MAPIFolderEvents_12_BeforeItemMoveEventHandler(oContactsFolder_BeforeItemMove);
 
+            // Outlook 2007 has no ribbon context menu: its item context menu is built on command bars.
+            if (bOutlook2007)
+                Application.ItemContextMenuDisplay += new Outlook.ApplicationEvents_11_ItemContextMenuDisplayEventHandler(Application_ItemContextMenuDisplay);
+
             messageHandler.setHandler(this);
             m_startupCompleted.Elapsed += new ElapsedEventHandler(m_startupCompleted_Elapsed);
             m_startupCompleted.Start();
+        }
+
+        void Application_ItemContextMenuDisplay(Office.CommandBar CommandBar, Outlook.Selection Selection)
+        {
+            CollectSelection(Selection);
+            if (!bVisible)
+                return;
+
+            Office.CommandBarButton cbChat = (Office.CommandBarButton)CommandBar.Controls.Add(Office.MsoControlType.msoControlButton, missing, missing, missing, true);
+            cbChat.Caption = Properties.Resources.chatCMItem;
+            cbChat.Enabled = bChat;
+            cbChat.Click += new Office._CommandBarButtonEvents_ClickEventHandler(cbChat_Click);
+
+            addCallPopup(CommandBar, Properties.Resources.callCMItem, "CALL", bCallComp);
+            addCallPopup(CommandBar, Properties.Resources.callPhoneCMItem, "CALLFROMPHONE", bCall);
+            addCallPopup(CommandBar, Properties.Resources.videoCallCMItem, "VIDEOCALL", bVideo);
+        }
+
+        /// <summary>
+        /// Adds a popup whose buttons are tagged "TYPE#IM" for the contact and "TYPE#label: number"
+        /// for each number, the forms CallMenuClickHandler reads.
+        /// </summary>
+        void addCallPopup(Office.CommandBar CommandBar, string caption, string typeOfCall, bool enabled)
+        {
+            Office.CommandBarPopup popup = (Office.CommandBarPopup)CommandBar.Controls.Add(Office.MsoControlType.msoControlPopup, missing, missing, missing, true);
+            popup.Caption = caption;
+            popup.Enabled = enabled;
+
+            List<string> entries = new List<string>(GetCurretnSelectedPhoneNumberList());
+            if (canContactTOIM)
+                entries.Insert(0, "IM");
+            foreach (string entry in entries)
+            {
+                Office.CommandBarButton button = (Office.CommandBarButton)popup.Controls.Add(Office.MsoControlType.msoControlButton, missing, missing, missing, true);
+                button.Caption = entry == "IM" ? Properties.Resources.toContact : entry;
+                button.Tag = typeOfCall + "#" + entry;
+                button.Click += new Office._CommandBarButtonEvents_ClickEventHandler(CallMenuClickHandler);
+            }
         }
 
         void ThisAddIn_Shutdown(object sender, System.EventArgs e)
