@@ -22,6 +22,7 @@ namespace AlriLin.Tests
                 var mobile = (Office.CommandBarButton)((Office.CommandBarPopup)bar.Controls[2]).Controls[2];
                 bool cancel = false;
                 lines.Add(OutlookFixture.Capture(() => mobile.Click(mobile, ref cancel)).Trim());
+                lines.Add("custom UI: \"" + f.Ribbon.GetCustomUI("Microsoft.Outlook.Explorer") + "\"");
                 ((IEntryPoint)f.AddIn).OnShutdown();
                 return lines.ToArray();
             }
@@ -42,6 +43,7 @@ namespace AlriLin.Tests
                     "Call from phone True [Contact=CALLFROMPHONE#IM, Business: 555 0199=CALLFROMPHONE#Business: 555 0199, Mobile: 555 0100=CALLFROMPHONE#Mobile: 555 0100]",
                     "Video call True [Contact=VIDEOCALL#IM, Business: 555 0199=VIDEOCALL#Business: 555 0199, Mobile: 555 0100=VIDEOCALL#Mobile: 555 0100]",
                     "client: CommXsiCall( 555 0100)",
+                    "custom UI: \"\"",
                 }, scenario.RightClickAnnsMailAndCallHerMobileFromThePhone());
             }
             finally { AppDomain.Unload(domain); }

@@ -27,7 +27,7 @@ namespace AlriLin.Tests
         }
 
         [Fact]
-        public void SelectionChangeCollectsTheSelectionAndInvalidatesTheRibbon()
+        public void SelectionChangeCollectsTheSelectionAndFolderSwitchIsLogged()
         {
             int before = f.RibbonUI.Invalidations;
             f.Select(Inbox, OutlookFixture.Mail("ann@example.com"));
@@ -35,6 +35,17 @@ namespace AlriLin.Tests
             Assert.True(f.RibbonUI.Invalidations > before);
             Assert.True(f.AddIn.bVis && f.AddIn.bChat && f.AddIn.bCallComp && f.AddIn.canContactTOIM);
             Assert.Equal(new[] { "Business: 555 0199", "Mobile: 555 0100" }, f.AddIn.GetCurretnSelectedPhoneNumberList());
+
+            string logFile = Log.logFilePath;
+            BTBCOLLogLevel level = Log.gCurrentDebugLevel;
+            Log.logFilePath = System.IO.Path.GetTempFileName();
+            Log.gCurrentDebugLevel = BTBCOLLogLevel.BTBCOL_TRACE;
+            try
+            {
+                f.App.Explorer.FolderSwitch();
+                Assert.Contains("CurrentExplorer_Event The current folder is olFolderInbox.", System.IO.File.ReadAllText(Log.logFilePath));
+            }
+            finally { Log.logFilePath = logFile; Log.gCurrentDebugLevel = level; }
         }
 
         [Fact]
