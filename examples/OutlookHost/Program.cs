@@ -67,7 +67,7 @@ namespace OutlookHost
             Folder(Outlook.OlDefaultFolders.olFolderContacts).DefaultMessageClass = "IPM.Contact";
             foreach (string line in File.ReadAllLines(args[0]).Where(l => l.Trim().Length > 0))
             {
-                string[] f = line.Split('|').Select(v => v.Length == 0 ? null : v).ToArray();
+                string[] f = Fields(line);
                 if (f[0] == "version") version = f[1];
                 else if (f[0] == "contact") Folder(Outlook.OlDefaultFolders.olFolderContacts).Items.Add(Contact(f));
                 else if (f[0] == "mail") Folder(FolderNames[f[1]]).Items.Add(new Outlook.MailItem { SenderName = f[2], SenderEmailAddress = f[3], SenderEmailType = f[4], Subject = f[5], Body = f[6] });
@@ -108,6 +108,9 @@ namespace OutlookHost
             Console.WriteLine("Outlook closed.");
             return 0;
         }
+
+        /// <summary>A mailbox line's fields; an empty field is no value.</summary>
+        static string[] Fields(string line) { return line.Split('|').Select(v => v.Length == 0 ? null : v).ToArray(); }
 
         static Outlook.MAPIFolder Folder(Outlook.OlDefaultFolders folder) { return App.Session.GetDefaultFolder(folder); }
 
@@ -182,7 +185,7 @@ namespace OutlookHost
                     ShowContextMenu("ContextMenuReadOnlyMailText", inspector);
                     break;
                 case "add":
-                    var added = Contact(("contact|" + rest.Replace("contact|", "")).Split('|').Select(v => v.Length == 0 ? null : v).ToArray());
+                    var added = Contact(Fields(rest.StartsWith("contact|") ? rest : "contact|" + rest));
                     contacts.Items.Add(added);
                     contacts.Items.ItemAdd?.Invoke(added);
                     break;
