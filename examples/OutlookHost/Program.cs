@@ -180,7 +180,7 @@ namespace OutlookHost
                 case "text":
                     string[] parts = rest.Split(new[] { ' ' }, 2);
                     var document = new Microsoft.Office.Interop.Word.Document();
-                    document.Application.Selection.Text = parts[1];
+                    document.Application.Selection.Text = parts.Length > 1 ? parts[1] : "";
                     var inspector = new Outlook.Inspector { CurrentItem = Item(explorer.CurrentFolder, parts[0]), WordEditor = document };
                     ShowContextMenu("ContextMenuReadOnlyMailText", inspector);
                     break;
