@@ -52,13 +52,14 @@ namespace AlriLin.Tests
         public void ContactsCacheFollowsAddChangeAndMoveOut()
         {
             var carolMail = OutlookFixture.Mail("carol@example.com");
+            Outlook.MAPIFolder contacts = f.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
+            Outlook.Items items = contacts.Items;
             f.AddIn.CollectSelection(f.Select(Inbox, OutlookFixture.Mail("ann@example.com")));
             var carol = f.AddContact(new Outlook.ContactItem { Email1Address = "carol@example.com", HomeTelephoneNumber = "555 0400" });
-            f.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts).Items.ItemAdd(carol);
+            items.ItemAdd(carol);
             f.AddIn.CollectSelection(f.Select(Inbox, carolMail));
             Assert.Equal(new[] { "Home: 555 0400" }, f.AddIn.GetCurretnSelectedPhoneNumberList());
 
-            var items = f.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts).Items;
             var changed = new Outlook.ContactItem { Application = f.App, Email1Address = "carol@example.com", CarTelephoneNumber = "555 0500" };
             items[items.IndexOf(carol)] = changed;
             items.ItemChange(changed);
@@ -66,7 +67,7 @@ namespace AlriLin.Tests
             Assert.Equal(new[] { "Car: 555 0500" }, f.AddIn.GetCurretnSelectedPhoneNumberList());
 
             bool cancel = false;
-            f.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts).BeforeItemMove(changed, f.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderDeletedItems), ref cancel);
+            contacts.BeforeItemMove(changed, f.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderDeletedItems), ref cancel);
             items.Remove(changed);
             items.ItemRemove();
             f.AddIn.CollectSelection(f.Select(Inbox, carolMail));
