@@ -187,9 +187,10 @@ namespace AlriLin
                 sXmlMenu = sXmlMenu + @"<button id=""" + control.Id + @"SubMenu-" + iCount++ + @""" label="" " + Properties.Resources.toContact + @""" getImage=""" + getItemImageCallback + @"""   onAction=""IM_"+clickHandler+@""" />";
             foreach (string sPhone in oPhoneStringList)
             {
-                // The number is inserted into XML unescaped, so a quote, ampersand or angle
-                // bracket in it would make the menu invalid.
-                sXmlMenu = sXmlMenu + @"<button id=""" + control.Id + @"SubMenu-" + iCount++ + @""" label="" " + sPhone + @"""  tag=""" + sPhone + @"""  getImage=""" + getItemImageCallback + @"""  onAction=""" + clickHandler + @""" />";
+                // The number is escaped for XML, so a quote, ampersand or angle bracket in it
+                // stays part of the label and tag.
+                string sXmlPhone = System.Security.SecurityElement.Escape(sPhone);
+                sXmlMenu = sXmlMenu + @"<button id=""" + control.Id + @"SubMenu-" + iCount++ + @""" label="" " + sXmlPhone + @"""  tag=""" + sXmlPhone + @"""  getImage=""" + getItemImageCallback + @"""  onAction=""" + clickHandler + @""" />";
             }
             sXmlMenu = sXmlMenu + @"</menu>";
             return sXmlMenu;

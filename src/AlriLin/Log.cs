@@ -72,13 +72,12 @@ namespace AlriLin
             // lose messages nor interleave writes.
             lock (tmpFileLock)
             {
-                // The "hh" format is a 12-hour clock with no AM/PM marker, so morning and
-                // afternoon entries share the same times; no newline is appended here, so cached
-                // messages run together until the flush writes its single line.
-                msg = (DateTime.Now.ToString("hh.mm.ss.fff: ")) + gdebugInfo[(int)level] + msg;
+                // The "HH" format is a 24-hour clock, so morning and afternoon entries stay
+                // apart; each message ends its own line, so cached messages flush one per line.
+                msg = (DateTime.Now.ToString("HH.mm.ss.fff: ")) + gdebugInfo[(int)level] + msg;
 
                 //Add msg to cache
-                glogCacheString += msg;
+                glogCacheString += msg + Environment.NewLine;
 
                 //If log excedes max size by FileLogger_size, it will be written to permanent log file
                 if((glogCacheString.Length > LOGCACHE_SIZE) || bDisableLogCache)
@@ -103,9 +102,15 @@ namespace AlriLin
             swLogFile = createtracefile(false);
             if (swLogFile != null)
             {
-                swLogFile.WriteLine(glogCacheString);
-                glogCacheString = "";
-                swLogFile.Close();
+                try
+                {
+                    swLogFile.Write(glogCacheString);
+                    glogCacheString = "";
+                }
+                finally
+                {
+                    swLogFile.Close();
+                }
             }
         }
 
@@ -260,7 +265,7 @@ namespace AlriLin
                 using (EventLog eventLog = new EventLog("Application"))
                 {
                     eventLog.Source = "Outlook Add-In for " + sProductName ;
-                    eventLog.WriteEntry("Initializing/creating log file failed and now log file will be created in $TEMP/MELMEFEN_Outlook_Plugin folder", EventLogEntryType.Warning);
+                    eventLog.WriteEntry("Initializing/creating log file failed and now log file will be created in $TEMP/MELMEFEN_Outlook_Plugin folder: " + e.Message, EventLogEntryType.Warning);
                 }
 
                 // GetTempPath already ends in a separator, so this path contains a doubled

@@ -385,13 +385,15 @@ namespace AlriLin
                     if (Item is Outlook.ContactItem)
                     {
                         Outlook.ContactItem tmpContact = Item as Outlook.ContactItem;
-                        // A change to Email1Address itself leaves the old key in place, since the
-                        // lookup uses the new address.
+                        // A changed Email1Address is no key yet and its old key can't be told, so
+                        // the cache is emptied and the next lookup builds it in full.
                         if (m_OutlookContactsCache.ContainsKey(tmpContact.Email1Address))
                         {
                             Log.logMsg(BTBCOLLogLevel.BTBCOL_DEBUG, "FN oContactItems_ItemChange :" + tmpContact.Email1Address);
                             m_OutlookContactsCache[tmpContact.Email1Address] = tmpContact;
                         }
+                        else
+                            m_OutlookContactsCache.Clear();
                     }
                 }
 
@@ -413,7 +415,8 @@ namespace AlriLin
                 Log.logMsg(BTBCOLLogLevel.BTBCOL_DEBUG, "FN oContactItems_ItemAdd called");
 
 
-                if (Item is Outlook.ContactItem)
+                // Like changes, additions wait for the first lookup, which builds the cache in full.
+                if (Item is Outlook.ContactItem && m_OutlookContactsCache.Count > 0)
                 {
                     Outlook.ContactItem tmpContact = Item as Outlook.ContactItem;
                     if (m_OutlookContactsCache.ContainsKey(tmpContact.Email1Address))
@@ -787,9 +790,8 @@ namespace AlriLin
         {
             string emailAdrs = "";
 
-            // An IM address takes priority over any email; it is returned without checking whether
-            // it is empty.
-            if (contactItem.IMAddress != null)
+            // A non-empty IM address takes priority over any email.
+            if (!String.IsNullOrEmpty(contactItem.IMAddress))
             {
                 return contactItem.IMAddress;
             }
@@ -999,6 +1001,8 @@ namespace AlriLin
 
                             Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "  Email ID returned :" + emailAdrs);
 
+                            tmpContact = searchContactFromEmailID(emailAdrs);
+
                             // Only the first selected item supplies the phone number list shown to
                             // the user; later items affect only the capability flags and the
                             // contact table.
@@ -1008,8 +1012,6 @@ namespace AlriLin
                                 isFirst = false;
 
                                 //Get numbers
-                                tmpContact = searchContactFromEmailID(emailAdrs);
-
                                 if (tmpContact != null)
                                 {
                                     m_curretnSelectedPhoneNumberList = getTelephoneNumbersFromContact(tmpContact);
@@ -1227,7 +1229,7 @@ namespace AlriLin
                 {
                     Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "FN searchContactFromEmailID preparing contact cache - start");
                     //build cache
-                    foreach (Outlook.ContactItem tmpContact in outlookContactsFolder.Items)
+                    foreach (Outlook.ContactItem tmpContact in outlookContactsFolder.Items.OfType<Outlook.ContactItem>())
                     {
                         if (tmpContact.Email1Address != null)
                         {
@@ -1315,7 +1317,7 @@ namespace AlriLin
                     else
                     {
                         //If dont have IMAddress then directlly add the number
-                        returnVal = returnVal + currentIMAddres + ", ";
+                        returnVal = returnVal.Length > 0 ? returnVal + "," + currentIMAddres : currentIMAddres;
 
                     }
 
@@ -1425,9 +1427,9 @@ namespace AlriLin
                         string listOfIMs = getSelectedItems(dtCurrentSelectedMELMEFENContacts, out bisPhone);
 
                         if (bisPhone)
-                            oMELMEFENApi.CommVoIPCall(listOfIMs);
+                            oMELMEFENApi.CommXsiCall(listOfIMs);
                         else
-                            oMELMEFENApi.CommVoIPCall_ID( listOfIMs);
+                            oMELMEFENApi.CommXsiCall_ID( listOfIMs);
 
                     }
                     else

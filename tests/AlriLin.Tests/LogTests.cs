@@ -55,7 +55,7 @@ namespace AlriLin.Tests
             Log.logMsg(BTBCOLLogLevel.BTBCOL_INFO, "held");
             Assert.False(File.Exists(file));
             Log.logMsg(BTBCOLLogLevel.BTBCOL_INFO, new string('y', (int)Log.LOGCACHE_SIZE));
-            Assert.Contains("INFO: held", File.ReadAllText(file));
+            Assert.Contains("INFO: held" + System.Environment.NewLine, File.ReadAllText(file));
             Assert.Equal("", Log.glogCacheString);
             Log.bDisableLogCache = true;
         }

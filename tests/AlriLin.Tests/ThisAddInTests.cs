@@ -54,7 +54,12 @@ namespace AlriLin.Tests
             var carolMail = OutlookFixture.Mail("carol@example.com");
             Outlook.MAPIFolder contacts = f.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
             Outlook.Items items = contacts.Items;
+            var cache = (System.Collections.IDictionary)typeof(ThisAddIn).GetField("m_OutlookContactsCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f.AddIn);
+            cache.Clear();
+            items.Add(new object());
+            items.ItemAdd(f.AddContact(new Outlook.ContactItem { Email1Address = "dave@example.com" }));
             f.AddIn.CollectSelection(f.Select(Inbox, OutlookFixture.Mail("ann@example.com")));
+            Assert.Equal(new[] { "Business: 555 0199", "Mobile: 555 0100" }, f.AddIn.GetCurretnSelectedPhoneNumberList());
             var carol = f.AddContact(new Outlook.ContactItem { Email1Address = "carol@example.com", HomeTelephoneNumber = "555 0400" });
             items.ItemAdd(carol);
             f.AddIn.CollectSelection(f.Select(Inbox, carolMail));
@@ -156,6 +161,20 @@ namespace AlriLin.Tests
             Assert.False(f.AddIn.bChat || f.AddIn.bShare || f.AddIn.canContactTOIM);
             Assert.True(f.AddIn.bCallComp && f.AddIn.bCall && f.AddIn.bVideo);
             Assert.Equal(" 555 0300", (string)f.AddIn.dtCurMelmefen.Rows[0]["email"]);
+        }
+
+        [Fact]
+        public void EachSelectedItemIsLookedUpForItsAddressOrNumber()
+        {
+            var erin = new Outlook.ContactItem { Email1Address = "ann@example.com", Email1AddressType = "SMTP", IMAddress = "" };
+            Assert.Equal(1, f.AddIn.CollectSelection(f.Select(Outlook.OlDefaultFolders.olFolderContacts, erin)));
+            Assert.Equal("ann@example.com", (string)f.AddIn.dtCurMelmefen.Rows[0]["email"]);
+
+            var frank = f.AddContact(new Outlook.ContactItem { Email1Address = "frank@example.com", MobileTelephoneNumber = "555 0600" });
+            f.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts).Items.ItemAdd(frank);
+            Assert.Equal(2, f.AddIn.CollectSelection(f.Select(Inbox, OutlookFixture.Mail("ann@example.com"), OutlookFixture.Mail("frank@example.com"))));
+            Assert.Equal(" 555 0600", (string)f.AddIn.dtCurMelmefen.Rows[1]["email"]);
+            Assert.False(f.AddIn.bChat || f.AddIn.bShare);
         }
 
         [Fact]
