@@ -36,7 +36,7 @@ namespace OutlookHost
 
     static class Program
     {
-        const string PR_SMTP_ADDRESS = "http://schemas.microsoft.com/mapi/id/{00062004-0000-0000-C000-000000000046}/80850102";
+        const string EMAIL1_ORIGINAL_ENTRY_ID = "http://schemas.microsoft.com/mapi/id/{00062004-0000-0000-C000-000000000046}/80850102";
 
         static readonly Dictionary<string, Outlook.OlDefaultFolders> FolderNames = new Dictionary<string, Outlook.OlDefaultFolders>
         {
@@ -122,7 +122,7 @@ namespace OutlookHost
             // An Exchange contact keeps the entry id of its address entry, which the stand-in
             // directory knows by its X500 address.
             if (contact.Email1AddressType == "EX" && contact.Email1Address != null)
-                contact.PropertyAccessor.Properties[PR_SMTP_ADDRESS] = System.Text.Encoding.UTF8.GetBytes(contact.Email1Address);
+                contact.PropertyAccessor.Properties[EMAIL1_ORIGINAL_ENTRY_ID] = System.Text.Encoding.UTF8.GetBytes(contact.Email1Address);
             return contact;
         }
 

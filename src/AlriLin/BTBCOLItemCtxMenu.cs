@@ -28,7 +28,7 @@ namespace AlriLin
         /// first call of each group of 5; this count must match the number of controls whose
         /// visibility callback is IsVisible.
         /// </summary>
-        const int m_MaxIsVisbleCanCall = 5;
+        const int m_MaxIsVisibleCanCall = 5;
         private int m_currIsVisibleCalledNum;
         private string m_SelectedPhoneNumberFromEmail;
         public BTBCOLItemCtxMenu(ThisAddIn thisAddinRef)
@@ -65,7 +65,7 @@ namespace AlriLin
                     //dont redo on mouse over at item likce folder callback also is_visible called
                 }
 
-                if (m_currIsVisibleCalledNum >= m_MaxIsVisbleCanCall)
+                if (m_currIsVisibleCalledNum >= m_MaxIsVisibleCanCall)
                     m_currIsVisibleCalledNum = 0;
 
             }
@@ -179,7 +179,7 @@ namespace AlriLin
             // The namespace must be the 2009 customui schema, or Office rejects the dynamic menu.
             string sXmlMenu = @"<menu xmlns=""http://schemas.microsoft.com/office/2009/07/customui"">";
 
-            List<String> oPhoneStringList = m_thisAddinRef.GetCurretnSelectedPhoneNumberList();
+            List<String> oPhoneStringList = m_thisAddinRef.GetCurrentSelectedPhoneNumberList();
             int iCount = 0;
             // Ids are made unique by a running index, e.g. IDDynamicCallMenuSubMenu-0 for the
             // contact entry and -1, -2 for the numbers that follow.

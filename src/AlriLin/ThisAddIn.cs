@@ -45,7 +45,7 @@ namespace AlriLin
         private System.Timers.Timer m_startupCompleted;
         private MessageHandler messageHandler;
         private string m_addinRegRoot;
-        private List<string> m_curretnSelectedPhoneNumberList;
+        private List<string> m_currentSelectedPhoneNumberList;
         private Outlook.MAPIFolder oContactsFolder;
         private Outlook.Items oContactItems;
         private Outlook.Explorer oCurrentExplorer;
@@ -202,33 +202,33 @@ namespace AlriLin
             Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE,  " ThisAddIn_Startup  starting" );
 
             try {
-                string tmpOut = (string)Microsoft.Win32.Registry.GetValue("HKEY_CLASSES_ROOT\\Outlook.Application\\CurVer", "", "");
+                string outlookCurVer = (string)Microsoft.Win32.Registry.GetValue("HKEY_CLASSES_ROOT\\Outlook.Application\\CurVer", "", "");
                 // ProgID suffixes map to host versions: 12 to 2007, 14 to 2010, 15 to 2013 and 16
                 // to 2016. The two older hosts drop the ribbon context menu object.
-                if (tmpOut == "Outlook.Application.12")
+                if (outlookCurVer == "Outlook.Application.12")
                 {
                     AlriLin.Log.logMsg(AlriLin.BTBCOLLogLevel.BTBCOL_DEBUG, " Outlook Version 2007");
                     bOutlook2007 = true;
                     m_itemCtxMenu = null;
                 }
-                else if (tmpOut == "Outlook.Application.14")
+                else if (outlookCurVer == "Outlook.Application.14")
                 {
                     bOutlook2010 = true;
                     AlriLin.Log.logMsg(AlriLin.BTBCOLLogLevel.BTBCOL_DEBUG, " Outlook Version 2010");
                     m_itemCtxMenu = null;
                     
                 }
-                else if (tmpOut == "Outlook.Application.15")
+                else if (outlookCurVer == "Outlook.Application.15")
                 {
                     AlriLin.Log.logMsg(AlriLin.BTBCOLLogLevel.BTBCOL_DEBUG, " Outlook Version 2013");
                     bOutlook2013 = true;
                 }
-                else if (tmpOut == "Outlook.Application.16")
+                else if (outlookCurVer == "Outlook.Application.16")
                 {
                     AlriLin.Log.logMsg(AlriLin.BTBCOLLogLevel.BTBCOL_DEBUG, " Outlook Version 2016");
                     bOutlook2016 = true;
                 }
-                AlriLin.Log.logMsg(AlriLin.BTBCOLLogLevel.BTBCOL_INFO, " Outlook.Application version " + tmpOut);
+                AlriLin.Log.logMsg(AlriLin.BTBCOLLogLevel.BTBCOL_INFO, " Outlook.Application version " + outlookCurVer);
             }
             catch( System.Exception exp)
             {
@@ -291,7 +291,7 @@ namespace AlriLin
             popup.Caption = caption;
             popup.Enabled = enabled;
 
-            List<string> entries = new List<string>(GetCurretnSelectedPhoneNumberList());
+            List<string> entries = new List<string>(GetCurrentSelectedPhoneNumberList());
             if (canContactTOIM)
                 entries.Insert(0, "IM");
             foreach (string entry in entries)
@@ -599,9 +599,9 @@ namespace AlriLin
             }
         }
 
-        public List<string> GetCurretnSelectedPhoneNumberList()
+        public List<string> GetCurrentSelectedPhoneNumberList()
         {
-            return m_curretnSelectedPhoneNumberList;
+            return m_currentSelectedPhoneNumberList;
 
         }
 
@@ -804,11 +804,11 @@ namespace AlriLin
 
                 // For Exchange contacts the stored entry id is read through PropertyAccessor and
                 // resolved, to obtain the SMTP address the communicator understands.
-                string PR_SMTP_ADDRESS = "http://schemas.microsoft.com/mapi/id/{00062004-0000-0000-C000-000000000046}/80850102";
+                string EMAIL1_ORIGINAL_ENTRY_ID = "http://schemas.microsoft.com/mapi/id/{00062004-0000-0000-C000-000000000046}/80850102";
                 Microsoft.Office.Interop.Outlook.PropertyAccessor pa = contactItem.PropertyAccessor;
-                object x = pa.GetProperty(PR_SMTP_ADDRESS);
-                string y = pa.BinaryToString(x);
-                Microsoft.Office.Interop.Outlook.Recipient myrecip = contactItem.Application.Session.GetRecipientFromID(y);
+                object entryIdValue = pa.GetProperty(EMAIL1_ORIGINAL_ENTRY_ID);
+                string entryId = pa.BinaryToString(entryIdValue);
+                Microsoft.Office.Interop.Outlook.Recipient myrecip = contactItem.Application.Session.GetRecipientFromID(entryId);
 
                 if (myrecip != null && myrecip.Resolve())
                 {
@@ -976,7 +976,7 @@ namespace AlriLin
 
                     Outlook.Explorer tmpExp = Application.ActiveExplorer();
                     
-                    m_curretnSelectedPhoneNumberList.Clear();
+                    m_currentSelectedPhoneNumberList.Clear();
 
                     //Find email id of the firstitem
                     //Find in contact
@@ -1014,8 +1014,8 @@ namespace AlriLin
                                 //Get numbers
                                 if (tmpContact != null)
                                 {
-                                    m_curretnSelectedPhoneNumberList = getTelephoneNumbersFromContact(tmpContact);
-                                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, " m_curretnSelectedPhoneNumberList Count " + m_curretnSelectedPhoneNumberList.Count);
+                                    m_currentSelectedPhoneNumberList = getTelephoneNumbersFromContact(tmpContact);
+                                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, " m_currentSelectedPhoneNumberList Count " + m_currentSelectedPhoneNumberList.Count);
                                 }
                                 else
                                     Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, " contact NOT FOUND  tmpContact != null " + emailAdrs);
@@ -1030,7 +1030,7 @@ namespace AlriLin
                             if (isFirst)
                             {
                                 isFirst = false;
-                                m_curretnSelectedPhoneNumberList = getTelephoneNumbersFromContact(tmpContact);
+                                m_currentSelectedPhoneNumberList = getTelephoneNumbersFromContact(tmpContact);
                             }
                             //Or get only phone number if we dont have IMAddress
                             if (emailAdrs.Trim().Length == 0)
@@ -1138,7 +1138,7 @@ namespace AlriLin
                         bVideoCallEnabled = false;
                         bShareEnabled = false;
                         bcanContactTOIM = false;
-                        m_curretnSelectedPhoneNumberList.Clear();
+                        m_currentSelectedPhoneNumberList.Clear();
                     }
 
                     Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "FN:  CollectSelection  (dtCurrentSelectedMELMEFENContacts.Rows.Count != 0)  returning "+dtCurrentSelectedMELMEFENContacts.Rows.Count);
@@ -1152,7 +1152,7 @@ namespace AlriLin
                     // handler never acts on a half-built table.
                     dtCurrentSelectedMELMEFENContacts.Rows.Clear();
                     dtCurrentSelectedObjects.Rows.Clear();
-                    m_curretnSelectedPhoneNumberList.Clear();
+                    m_currentSelectedPhoneNumberList.Clear();
 
                     Log.logMsg(BTBCOLLogLevel.BTBCOL_ERROR, "Error:CollectSelection exception returning. " + expm.Message.ToString());
                     return -1;
@@ -1170,7 +1170,7 @@ namespace AlriLin
         {
             dtCurrentSelectedObjects.Rows.Clear();
             dtCurrentSelectedMELMEFENContacts.Rows.Clear();
-            m_curretnSelectedPhoneNumberList.Clear();
+            m_currentSelectedPhoneNumberList.Clear();
 
             bChatEnabled = false;
             bCallFromComputerEnabled = false;
@@ -1562,7 +1562,7 @@ namespace AlriLin
             // The first timer interval is 3 seconds; searchMainWindowAndHook lengthens it to 10
             // seconds once the window is hooked.
             m_startupCompleted = new System.Timers.Timer(3000);
-            m_curretnSelectedPhoneNumberList = new List<string>();
+            m_currentSelectedPhoneNumberList = new List<string>();
 
             m_addinRegRoot = string.Empty;
             m_OutlookContactsCache = new Dictionary<string, Outlook.ContactItem>();
@@ -1808,7 +1808,7 @@ namespace AlriLin
 
             public void setHandler(AlriLin.ThisAddIn tmpObj)
             {
-                m_handerClass = tmpObj;
+                m_handlerClass = tmpObj;
             }
             protected override void WndProc(ref  Message m)
             {
@@ -1817,7 +1817,7 @@ namespace AlriLin
                     case WM_COPYDATA:
                         // WM_COPYDATA is acted on only after setHandler has supplied the add-in
                         // instance; before that the message is passed through untouched.
-                        if (m_handerClass != null)
+                        if (m_handlerClass != null)
                         {
                             // Windows passes a COPYDATASTRUCT pointer in LParam; the payload is
                             // only readable for the duration of this message, so it is copied into
@@ -1829,7 +1829,7 @@ namespace AlriLin
                             // other WM_COPYDATA content is logged and ignored.
                             if (strData.Contains("@"))
                             {
-                                m_handerClass.callContactNumberFromMailId(strData);
+                                m_handlerClass.callContactNumberFromMailId(strData);
                             }
                         }
 
@@ -1846,11 +1846,11 @@ namespace AlriLin
 
             }
 
-            private AlriLin.ThisAddIn m_handerClass;
+            private AlriLin.ThisAddIn m_handlerClass;
 
             public MessageHandler()
             {
-                m_handerClass = null;
+                m_handlerClass = null;
             }
             
         }

@@ -175,26 +175,26 @@ namespace CommunicatorApi
         /// </summary>
         public string DecodeCommunicationCapabilitiesCode(int iCode)
         {
-            string sods = "";
+            string capabilities = "";
 
             if (IsBitSet(iCode, 1))
-                sods += "[chat]";
+                capabilities += "[chat]";
             if (IsBitSet(iCode, 2))
-                sods += "[file_transfer]";
+                capabilities += "[file_transfer]";
             if (IsBitSet(iCode, 4))
-                sods += "[voice_call]";
+                capabilities += "[voice_call]";
             if (IsBitSet(iCode, 8))
-                sods += "[video_call]";
+                capabilities += "[video_call]";
             if (IsBitSet(iCode, 16))
-                sods += "[sms]";
+                capabilities += "[sms]";
             if (IsBitSet(iCode, 32))
-                sods += "[share]";
+                capabilities += "[share]";
             if (IsBitSet(iCode, 64))
-                sods += "[group_chat]";
+                capabilities += "[group_chat]";
             if (IsBitSet(iCode, 128))
-                sods += "[cap_contacts]";
+                capabilities += "[cap_contacts]";
 
-            return sods;
+            return capabilities;
         }
         /// <summary>
         /// 0 is returned when the API is not initialized.

@@ -34,7 +34,7 @@ namespace AlriLin.Tests
             f.App.Explorer.SelectionChange();
             Assert.True(f.RibbonUI.Invalidations > before);
             Assert.True(f.AddIn.bVis && f.AddIn.bChat && f.AddIn.bCallComp && f.AddIn.canContactTOIM);
-            Assert.Equal(new[] { "Business: 555 0199", "Mobile: 555 0100" }, f.AddIn.GetCurretnSelectedPhoneNumberList());
+            Assert.Equal(new[] { "Business: 555 0199", "Mobile: 555 0100" }, f.AddIn.GetCurrentSelectedPhoneNumberList());
 
             string logFile = Log.logFilePath;
             BTBCOLLogLevel level = Log.gCurrentDebugLevel;
@@ -59,24 +59,24 @@ namespace AlriLin.Tests
             items.Add(new object());
             items.ItemAdd(f.AddContact(new Outlook.ContactItem { Email1Address = "dave@example.com" }));
             f.AddIn.CollectSelection(f.Select(Inbox, OutlookFixture.Mail("ann@example.com")));
-            Assert.Equal(new[] { "Business: 555 0199", "Mobile: 555 0100" }, f.AddIn.GetCurretnSelectedPhoneNumberList());
+            Assert.Equal(new[] { "Business: 555 0199", "Mobile: 555 0100" }, f.AddIn.GetCurrentSelectedPhoneNumberList());
             var carol = f.AddContact(new Outlook.ContactItem { Email1Address = "carol@example.com", HomeTelephoneNumber = "555 0400" });
             items.ItemAdd(carol);
             f.AddIn.CollectSelection(f.Select(Inbox, carolMail));
-            Assert.Equal(new[] { "Home: 555 0400" }, f.AddIn.GetCurretnSelectedPhoneNumberList());
+            Assert.Equal(new[] { "Home: 555 0400" }, f.AddIn.GetCurrentSelectedPhoneNumberList());
 
             var changed = new Outlook.ContactItem { Application = f.App, Email1Address = "carol@example.com", CarTelephoneNumber = "555 0500" };
             items[items.IndexOf(carol)] = changed;
             items.ItemChange(changed);
             f.AddIn.CollectSelection(f.Select(Inbox, carolMail));
-            Assert.Equal(new[] { "Car: 555 0500" }, f.AddIn.GetCurretnSelectedPhoneNumberList());
+            Assert.Equal(new[] { "Car: 555 0500" }, f.AddIn.GetCurrentSelectedPhoneNumberList());
 
             bool cancel = false;
             contacts.BeforeItemMove(changed, f.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderDeletedItems), ref cancel);
             items.Remove(changed);
             items.ItemRemove();
             f.AddIn.CollectSelection(f.Select(Inbox, carolMail));
-            Assert.Empty(f.AddIn.GetCurretnSelectedPhoneNumberList());
+            Assert.Empty(f.AddIn.GetCurrentSelectedPhoneNumberList());
         }
 
         [Fact]
