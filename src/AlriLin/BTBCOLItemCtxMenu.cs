@@ -137,8 +137,7 @@ namespace AlriLin
             // Line breaks would break the label shown in the menu, so they are stripped before
             // building it.
             m_SelectedPhoneNumberFromEmail = m_SelectedPhoneNumberFromEmail.Replace("\r", "").Replace("\n", "");
-            string s_l = GetCallLabel(control) + " : " + m_SelectedPhoneNumberFromEmail;
-            return s_l;
+            return GetCallLabel(control) + " : " + m_SelectedPhoneNumberFromEmail;
         }
 
         public bool IDmailCtxCallMenu_CanEnable(Office.IRibbonControl control)

@@ -65,7 +65,7 @@ namespace AlriLin
         {
             // The upper-bound check keeps a cast out-of-range level from indexing past the end of
             // gdebugInfo.
-            if ((level > gCurrentDebugLevel) || ((int)level > 5))
+            if ((level > gCurrentDebugLevel) || (level > BTBCOLLogLevel.BTBCOL_TRACE))
                 return;
 
             // The lock covers both the cache string and the file, so concurrent callers neither
@@ -173,7 +173,6 @@ namespace AlriLin
 
                 string sLoggingDateTime = "************* Logging date:" + DateTime.Now.ToString("MM:dd:yyyy") + " *************" + "\n\n";
 
-                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(sLoggingDateTime);
                 swLogFileLoc.Write(sLoggingDateTime);
             } 
 
@@ -199,17 +198,15 @@ namespace AlriLin
             { 
                 // HKEY_CURRENT_USER\Software\CydeLin\UC7\OutlookPlugin with the current names.
                 m_addinRegRoot = "HKEY_CURRENT_USER\\Software\\" + sCompanyName + "\\" + sProductName + "\\OutlookPlugin";
-               
-                string _addinRegRoot = m_addinRegRoot;
 
                 // The check only proves the key exists: with the key present but no value, the
                 // default -1 comes back and logging is turned off.
-                if (Registry.GetValue(_addinRegRoot, "LoggingLevel", -1) != null)
+                if (Registry.GetValue(m_addinRegRoot, "LoggingLevel", -1) != null)
                 {
                     // The cast throws if LoggingLevel is not a DWORD, dropping to the catch block
                     // that logs to the temp folder; a value above 5 is accepted and then silently
                     // filters nothing out above TRACE.
-                    int iData = (int)Registry.GetValue(_addinRegRoot, "LoggingLevel", -1);
+                    int iData = (int)Registry.GetValue(m_addinRegRoot, "LoggingLevel", -1);
 
                     if (iData != -1)
                         gCurrentDebugLevel = (BTBCOLLogLevel)iData;
@@ -218,7 +215,7 @@ namespace AlriLin
 
                     // DisableCache is read only when the key exists; a missing value leaves the
                     // current setting, and anything other than 1 enables caching.
-                    int iDisableCache = (int)Registry.GetValue(_addinRegRoot, "DisableCache", -1);
+                    int iDisableCache = (int)Registry.GetValue(m_addinRegRoot, "DisableCache", -1);
                     if (iDisableCache != -1)
                     {
                         if(iDisableCache == 1)
@@ -227,7 +224,7 @@ namespace AlriLin
                             bDisableLogCache = false;
                     }
 
-                    strLoggingData = "Found logging values: \"" + gCurrentDebugLevel + "\" and \"" + bDisableLogCache.ToString() + "\"";
+                    strLoggingData = "Found logging values: \"" + gCurrentDebugLevel + "\" and \"" + bDisableLogCache + "\"";
                 }
                 else
                 {
@@ -236,16 +233,15 @@ namespace AlriLin
                 }
 
                 //get log source directory
-                logRootDir = System.IO.Path.Combine(new string[] {Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) +
-                                                                           "\\AppData\\Local\\" + sCompanyName + "\\" + sProductName + "\\logs"
-                                                                  });
+                logRootDir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) +
+                                                    "\\AppData\\Local\\" + sCompanyName + "\\" + sProductName + "\\logs");
 
                 if (!Directory.Exists(logRootDir))
                     Directory.CreateDirectory(logRootDir);
 
-                logFilePath = System.IO.Path.Combine(new string[] { logRootDir + "\\OutlookPluginDLL.log" });
+                logFilePath = System.IO.Path.Combine(logRootDir + "\\OutlookPluginDLL.log");
 
-                oldLogFilePath = System.IO.Path.Combine(new string[] { logRootDir + "\\OutlookPluginDLL.log.1" });
+                oldLogFilePath = System.IO.Path.Combine(logRootDir + "\\OutlookPluginDLL.log.1");
 
                 // Opening with addDate true writes the date banner at every start-up, not only
                 // after rotation.
@@ -274,9 +270,9 @@ namespace AlriLin
                 if (!Directory.Exists(logRootDir))
                     Directory.CreateDirectory(logRootDir);
 
-                logFilePath = System.IO.Path.Combine(new string[] { logRootDir + "\\OutlookPluginDLL.log" });
+                logFilePath = System.IO.Path.Combine(logRootDir + "\\OutlookPluginDLL.log");
 
-                oldLogFilePath = System.IO.Path.Combine(new string[] { logRootDir + "\\OutlookPluginDLL.log.1" });
+                oldLogFilePath = System.IO.Path.Combine(logRootDir + "\\OutlookPluginDLL.log.1");
 
                 StreamWriter swLogFile = createtracefile(true);
                 if (swLogFile != null)

@@ -487,7 +487,7 @@ namespace AlriLin
                 }
                 catch (System.Exception exp)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_ERROR, " Exception during MELMEFENApi Creation " + exp.Message.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_ERROR, " Exception during MELMEFENApi Creation " + exp.Message);
 
                     // If creation fails, bStartUpCompleted stays true, so the API is never created
                     // again; later ticks return here without hooking.
@@ -690,7 +690,7 @@ namespace AlriLin
 
                 if (contactItem.PrimaryTelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding PrimaryTelephoneNumber : " + contactItem.PrimaryTelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding PrimaryTelephoneNumber : " + contactItem.PrimaryTelephoneNumber);
                     // Numbers of five characters or fewer are skipped, which drops blank or
                     // placeholder values. The label prefix is later removed by splitting at the
                     // first ':'.
@@ -700,56 +700,56 @@ namespace AlriLin
 
                 if (contactItem.BusinessTelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding BusinessTelephoneNumber : " + contactItem.BusinessTelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding BusinessTelephoneNumber : " + contactItem.BusinessTelephoneNumber);
                     if (contactItem.BusinessTelephoneNumber.Length > 5)
                         tmpStringList.Add("Business: " + contactItem.BusinessTelephoneNumber);
                 }
 
                 if (contactItem.Business2TelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding Business2TelephoneNumber : " + contactItem.Business2TelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding Business2TelephoneNumber : " + contactItem.Business2TelephoneNumber);
                     if (contactItem.Business2TelephoneNumber.Length > 5)
                         tmpStringList.Add("Business 2: " + contactItem.Business2TelephoneNumber);
                 }
 
                 if (contactItem.CompanyMainTelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding CompanyMainTelephoneNumber: " + contactItem.CompanyMainTelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding CompanyMainTelephoneNumber: " + contactItem.CompanyMainTelephoneNumber);
                     if (contactItem.CompanyMainTelephoneNumber.Length > 5)
                         tmpStringList.Add("Company: " + contactItem.CompanyMainTelephoneNumber);
                 }
 
                 if (contactItem.OtherTelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding  OtherTelephoneNumber: " + contactItem.OtherTelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding  OtherTelephoneNumber: " + contactItem.OtherTelephoneNumber);
                     if (contactItem.OtherTelephoneNumber.Length > 5)
                         tmpStringList.Add("Other: " + contactItem.OtherTelephoneNumber);
                 }
 
                 if (contactItem.MobileTelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding MobileTelephoneNumber : " + contactItem.MobileTelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding MobileTelephoneNumber : " + contactItem.MobileTelephoneNumber);
                     if (contactItem.MobileTelephoneNumber.Length > 5)
                         tmpStringList.Add("Mobile: " + contactItem.MobileTelephoneNumber);
                 }
 
                 if (contactItem.HomeTelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding HomeTelephoneNumber: " + contactItem.HomeTelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding HomeTelephoneNumber: " + contactItem.HomeTelephoneNumber);
                     if (contactItem.HomeTelephoneNumber.Length > 5)
                         tmpStringList.Add("Home: " + contactItem.HomeTelephoneNumber);
                 }
 
                 if (contactItem.Home2TelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding Home2TelephoneNumber : " + contactItem.Home2TelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding Home2TelephoneNumber : " + contactItem.Home2TelephoneNumber);
                     if (contactItem.Home2TelephoneNumber.Length > 5)
                         tmpStringList.Add("Home 2: " + contactItem.Home2TelephoneNumber);
                 }
 
                 if (contactItem.AssistantTelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding AssistantTelephoneNumber : " + contactItem.AssistantTelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding AssistantTelephoneNumber : " + contactItem.AssistantTelephoneNumber);
                     if (contactItem.AssistantTelephoneNumber.Length > 5)
                         tmpStringList.Add("Assistant: " + contactItem.AssistantTelephoneNumber);
                 }
@@ -757,14 +757,14 @@ namespace AlriLin
 
                 if (contactItem.CallbackTelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding CallbackTelephoneNumber: " + contactItem.CallbackTelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding CallbackTelephoneNumber: " + contactItem.CallbackTelephoneNumber);
                     if (contactItem.CallbackTelephoneNumber.Length > 5)
                         tmpStringList.Add("Callback: " + contactItem.CallbackTelephoneNumber);
                 }
 
                 if (contactItem.CarTelephoneNumber != null)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding CarTelephoneNumber : " + contactItem.CarTelephoneNumber.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "Adding CarTelephoneNumber : " + contactItem.CarTelephoneNumber);
                     if (contactItem.CarTelephoneNumber.Length > 5)
                         tmpStringList.Add("Car: " + contactItem.CarTelephoneNumber);
                 }
@@ -858,7 +858,7 @@ namespace AlriLin
                 }
                 catch (System.Exception exp)
                 {
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_ERROR, "Error:oCurrentExplorer_SelectionChange at: "+exp.Message.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_ERROR, "Error:oCurrentExplorer_SelectionChange at: "+exp.Message);
                 }
 
             }
@@ -872,7 +872,6 @@ namespace AlriLin
         /// <returns>number of cached items greater than</returns>
         public int CollectSelection(Outlook.Selection oSelection)
         {
-            Outlook.Explorer curExp = Application.ActiveExplorer();
             Outlook.MAPIFolder curFolder = AlriLin.Globals.ThisAddIn.Application.ActiveExplorer().CurrentFolder;
 
             Outlook.MAPIFolder outlookContactsFolder = AlriLin.Globals.ThisAddIn.Application.ActiveExplorer().Session.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderContacts);
@@ -974,8 +973,6 @@ namespace AlriLin
                     dtCurrentSelectedObjects.Rows.Clear();
                     dtCurrentSelectedMELMEFENContacts.Rows.Clear();
 
-                    Outlook.Explorer tmpExp = Application.ActiveExplorer();
-                    
                     m_currentSelectedPhoneNumberList.Clear();
 
                     //Find email id of the firstitem
@@ -1154,7 +1151,7 @@ namespace AlriLin
                     dtCurrentSelectedObjects.Rows.Clear();
                     m_currentSelectedPhoneNumberList.Clear();
 
-                    Log.logMsg(BTBCOLLogLevel.BTBCOL_ERROR, "Error:CollectSelection exception returning. " + expm.Message.ToString());
+                    Log.logMsg(BTBCOLLogLevel.BTBCOL_ERROR, "Error:CollectSelection exception returning. " + expm.Message);
                     return -1;
                 }
             }
@@ -1218,8 +1215,6 @@ namespace AlriLin
             Log.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, "FN searchContactFromEmailID " + emailId);
             try
             {
-               
-                string strEmillAdresssvalue = string.Empty;
                 Outlook.MAPIFolder outlookContactsFolder = AlriLin.Globals.ThisAddIn.Application.ActiveExplorer().Session.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderContacts);
 
                 // The cache is built lazily on the first lookup, keyed by Email1Address, with
